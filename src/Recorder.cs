@@ -34,7 +34,17 @@ namespace Calvirel.BrabeLor.RecordEngine
         private unsafe CSampleFeedback* m_pFeedback;
 
         [DllImport("ole32.dll")]
+        private static extern int CoInitialize(IntPtr pvReserved);
+
+        [DllImport("ole32.dll")]
         private static extern void CoUninitialize();
+
+        unsafe public Recorder()
+        {
+            CoInitialize(IntPtr.Zero);
+            m_pFeedback = CSampleFeedback.New(this);
+            m_pCDXUtil = CDXUtil.New(m_pFeedback);
+        }
 
         /// <summary>
         /// Deletes the feedback object before the native helper, and always calls CoUninitialize,
@@ -60,8 +70,8 @@ namespace Calvirel.BrabeLor.RecordEngine
         }
 
         /// <summary>
-        /// Lazily creates one shared instance. Dispose does not clear it, so a disposed instance is
-        /// still returned afterwards.
+        /// Lazily creates one shared instance. Disposing it clears it, so a new one is created
+        /// afterwards.
         /// </summary>
         public static Recorder GetInstance()
         {
@@ -121,6 +131,21 @@ namespace Calvirel.BrabeLor.RecordEngine
             Trace.Information("RecordEngine: Preview Stopped Successfully.");
         }
 
+        unsafe public void StartRecord(string filepath)
+        {
+            int hr = 0;
+            Trace.Information("Recording: Starting");
+            hr = m_pCDXUtil->StartRecord(filepath);
+            if (hr < 0)
+            {
+                Trace.Information("RecordEngine: Start record failed.");
+                return;
+            }
+
+            m_recordFilePath = filepath;
+            this.raise_RecordStarted(filepath);
+        }
+
         unsafe public void StopRecord()
         {
             int hr = 0;
@@ -128,6 +153,19 @@ namespace Calvirel.BrabeLor.RecordEngine
             hr = m_pCDXUtil->EndRecord();
             // RecordFinished is raised with the stored path whatever EndRecord returns.
             raise_RecordFinished(m_recordFilePath);
+        }
+
+        unsafe public void CaptureImage(string filepath)
+        {
+            int hr = 0;
+            hr = m_pCDXUtil->CaptureImage(filepath);
+            if (hr < 0)
+            {
+                Trace.Information("RecordEngine: Capture image failed.");
+                return;
+            }
+
+            this.raise_CaptureImageFinished(filepath);
         }
 
         unsafe public void PreviewWindowResize()
@@ -333,6 +371,10 @@ namespace Calvirel.BrabeLor.RecordEngine
             if (disposing)
             {
                 CloseInterfaces();
+                if (m_recorder == this)
+                {
+                    m_recorder = null;
+                }
             }
         }
 
