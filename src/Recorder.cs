@@ -47,9 +47,9 @@ namespace Calvirel.BrabeLor.RecordEngine
         }
 
         /// <summary>
-        /// Deletes the feedback object before the native helper, and always calls CoUninitialize,
-        /// even when both pointers are already null. Each call therefore balances one COM
-        /// initialization, so calling this twice uninitializes twice.
+        /// Deletes the feedback object before the native helper, and calls CoUninitialize only
+        /// when it deletes the helper, so it balances the constructor's one COM initialization
+        /// however often it is called.
         /// </summary>
         unsafe private void CloseInterfaces()
         {
@@ -63,9 +63,8 @@ namespace Calvirel.BrabeLor.RecordEngine
             {
                CDXUtil.Delete(m_pCDXUtil);
                m_pCDXUtil = null;
+               CoUninitialize(); 
             }
-
-            CoUninitialize(); 
             
         }
 
@@ -151,7 +150,12 @@ namespace Calvirel.BrabeLor.RecordEngine
             int hr = 0;
             Trace.Information("Recording: Stopping");
             hr = m_pCDXUtil->EndRecord();
-            // RecordFinished is raised with the stored path whatever EndRecord returns.
+            if (hr < 0)
+            {
+                Trace.Information("RecordEngine: Stop record failed.");
+                return;
+            }
+
             raise_RecordFinished(m_recordFilePath);
         }
 
