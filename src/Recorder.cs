@@ -24,7 +24,7 @@ namespace Calvirel.BrabeLor.RecordEngine
         public event PreviewEventHandler PreviewStarted;
         public virtual event Models.VideoStreamUpdatedHandler VideoStreamUpdated;
 
-        unsafe private IntPtr m_hPreviewWnd;
+        private IntPtr m_hPreviewWnd;
         unsafe private CDXUtil* m_pCDXUtil;
         private string m_videoCapDevicePath;
         private string m_audioCapFriendlyName;
@@ -88,7 +88,7 @@ namespace Calvirel.BrabeLor.RecordEngine
             // this is set.
             set
             {
-                m_hPreviewWnd = (value);
+                m_hPreviewWnd = value;
                 m_pCDXUtil->SetPreviewWnd(m_hPreviewWnd.ToInt32());
             }
         }
@@ -254,7 +254,6 @@ namespace Calvirel.BrabeLor.RecordEngine
                     m_pCDXUtil->SetGraphState(CDXUtil.GraphState.STOP);
                 }
             }
-            return;
         }
 
         unsafe public WebCamStatus GetWebCamStatus()
@@ -293,7 +292,6 @@ namespace Calvirel.BrabeLor.RecordEngine
                     m_pCDXUtil->SetWebCamStatus(CDXUtil.WebCamStatus.CONNECT);
                 }
             }
-            return;
         }
 
         protected void raise_RecordFinished(string filepath)
