@@ -368,8 +368,8 @@ namespace Calvirel.BrabeLor.RecordEngine
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            // Native resources are released only when disposing is true. No finalizer is shown, so
-            // a false call releases nothing.
+            // Native resources are released only when disposing is true. The class has no
+            // finalizer, so a false call releases nothing.
             if (disposing)
             {
                 CloseInterfaces();
